@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CloudDrive.Installer.Win.Configuration;
 using CloudDrive.Installer.Win.Enums;
 using CloudDrive.Installer.Win.Resources;

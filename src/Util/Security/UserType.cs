@@ -1,0 +1,8 @@
+namespace CloudDrive.Installer.Win.Util.Security
+{
+    public enum UserType
+    {
+        Standard,
+        Administrator
+    }
+}
