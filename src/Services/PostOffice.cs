@@ -42,14 +42,14 @@ namespace CloudDrive.Installer.Win.Services
             string body,
             Action<WebHeaderCollection> applyExtraHeaders = null)
         {
+            // Counted before its task is queued, so a Dispose right after this call waits for it.
+            Interlocked.Increment(ref _openUploads);
             TaskEx.Run(() => Post(url, body, applyExtraHeaders));
         }
 
         private void Post(string url, string body, Action<WebHeaderCollection> applyExtraHeaders)
         {
-            // An upload is counted only once its task runs. The finally block releases the count
-            // even if the upload throws.
-            Interlocked.Increment(ref _openUploads);
+            // The finally block releases the count even if the upload throws.
             try
             {
                 using (var webClient = new WebClient())
