@@ -21,8 +21,8 @@ namespace CloudDrive.Installer.Win.Services
         {
             _businessMetricUri = businessMetricUri;
             _postOffice = new PostOffice();
-            // Every event from this process carries the same session id.
-            _sessionId = "unknown";
+            // A fresh id for each run, carried by every event from this process.
+            _sessionId = System.Guid.NewGuid().ToString();
         }
 
         public void Dispose()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -31,7 +32,12 @@ namespace CloudDrive.Installer.Win.Tests
                 Assert.Equal("v", json["K"]);
                 Assert.Equal("serial", json["DEVICE_SERIAL_NUMBER"]);
                 Assert.Equal(json["START_DATETIME_UTC"], json["END_DATETIME_UTC"]);
-                Assert.Equal("", Peer.Json(receiver.Received.Single(p => p.Contains("\"Bare\"")))["EVENT_TAG"]);
+                var bare = Peer.Json(receiver.Received.Single(p => p.Contains("\"Bare\"")));
+                Assert.Equal("", bare["EVENT_TAG"]);
+                // The run's own session id, the same on each of its events.
+                Guid sessionId;
+                Assert.True(Guid.TryParse(json["SESSION_ID"], out sessionId));
+                Assert.Equal(json["SESSION_ID"], bare["SESSION_ID"]);
             }
         }
 
