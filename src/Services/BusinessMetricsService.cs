@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using CloudDrive.Installer.Win.Util;
 using Newtonsoft.Json;
@@ -67,7 +68,7 @@ namespace CloudDrive.Installer.Win.Services
         {
             var now = System.DateTime.UtcNow;
             // One clock reading serves both the start and end fields, so the two are always equal.
-            var dateTime = now.ToString("yyyy-MM-dd.HH:mm:ss");
+            var dateTime = now.ToString("yyyy-MM-dd.HH:mm:ss", CultureInfo.InvariantCulture);
 
             // The key names are what the endpoint reads, including the differently cased
             // DeviceModel key. Renaming any of them changes what the server receives.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using CloudDrive.Installer.Win.Util;
 
@@ -98,7 +99,7 @@ namespace CloudDrive.Installer.Win.Services
             // With attribute Opened=1 a line reads "<yyMMdd:HHmmss> CloudDrive: I
             // CloudDriveDesktop:StubInstaller:Opened=1: -". Severity is always I.
             builder.AppendFormat("{0} {1}: I {2}:{3}:{4}:{5} -", // <timestamp> <domain>: <severity: string> <source>:<event name>:<comma-separated list of attributes>:<comment>
-                                 @event.DateTime.ToUniversalTime().ToString("yyMMdd:HHmmss"),
+                                 @event.DateTime.ToUniversalTime().ToString("yyMMdd:HHmmss", CultureInfo.InvariantCulture),
                                  _eventDomain, //domain
                                  _eventSource, //source
                                  @event.EventName, //event name
