@@ -31,7 +31,7 @@ namespace CloudDrive.Installer.Win.Commands
             var uacPolicy = UacHelper.GetPolicy();
             // Expected behavior is derived from both findings above, so it must follow them.
             var uacBehavior = UacHelper.GetExpectedBehavior(userType, uacPolicy);
-            telemetry.OnUserTypDetected(userType.ToString());
+            telemetry.OnUserTypeDetected(userType.ToString());
             telemetry.OnUacPolicyDetected(uacPolicy.ToString());
             telemetry.OnUacBehaviorDetected(uacBehavior.ToString());
         }

@@ -13,7 +13,7 @@ namespace CloudDrive.Installer.Win.Services
         void OnRetry();
         void OnDownloadTimeAsync(TimeSpan duration);
         void OnTimeAsync(TimeSpan duration);
-        void OnUserTypDetected(string userType);
+        void OnUserTypeDetected(string userType);
         void OnUacPolicyDetected(string policy);
         void OnUacBehaviorDetected(string behavior);
         void SendSyncClientDeprecationBusinessMetric(SyncDeprecationMetric syncDeprecationMetric);

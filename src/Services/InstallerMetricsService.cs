@@ -103,7 +103,7 @@ namespace CloudDrive.Installer.Win.Services
             SendHealthMetricAsync(StubInstallerMetric.Time, milli);
         }
 
-        public void OnUserTypDetected(string userType)
+        public void OnUserTypeDetected(string userType)
         {
             // The detected value travels as the business event tag and as the health attribute
             // value, e.g. "UserType=<value>".
