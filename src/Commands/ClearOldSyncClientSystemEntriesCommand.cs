@@ -12,8 +12,8 @@ namespace CloudDrive.Installer.Win.Commands
     /// </summary>
     public class ClearOldSyncClientSystemEntriesCommand : System.Windows.Input.ICommand
     {
-        private const string RunKey = @"Software\Amazon";
-        private const string UninstallRunKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
+        private const string OldSyncClientRegistryParentKey = @"Software\Amazon";
+        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
 
         private const string OldSyncClientRegistrySubKeyTree = "AmazonCloudDrive";
 
@@ -42,13 +42,13 @@ namespace CloudDrive.Installer.Win.Commands
             bool isRegistryRemoved = RemoveRegistryEntry();
             bool isUninstallKeyRemoved = RemoveUninstallKeyFromRegistry();
 
-            bool isElementonStartupRemoved = RemoveStartupItem();
+            bool isElementOnStartupRemoved = RemoveStartupItem();
             bool isElementOnStartMenuRemoved = RemoveStartMenuItem();
 
             // The completion metric is sent only when all four steps report true. Startup counts
             // as true even without its shortcut, while the other three need something to have been
             // deleted.
-            if (isRegistryRemoved && isUninstallKeyRemoved && isElementonStartupRemoved && isElementOnStartMenuRemoved)
+            if (isRegistryRemoved && isUninstallKeyRemoved && isElementOnStartupRemoved && isElementOnStartMenuRemoved)
             {
                 _metricsService.SendSyncClientDeprecationBusinessMetric(Enums.SyncDeprecationMetric.SyncClientWinAppRemoved);
                 _metricsService.SendSyncClientDeprecationHealthMetric(Enums.SyncDeprecationMetric.SyncClientWinAppRemoved);
@@ -61,12 +61,12 @@ namespace CloudDrive.Installer.Win.Commands
             {
                 // Opened writable because a subtree is deleted under it. A missing key counts as
                 // nothing removed.
-                using (var runKey = Registry.CurrentUser.OpenSubKey(RunKey, true))
+                using (var parentKey = Registry.CurrentUser.OpenSubKey(OldSyncClientRegistryParentKey, true))
                 {
-                    if (runKey == null) { return false; }
+                    if (parentKey == null) { return false; }
 
                     // Subkey names are matched ignoring case.
-                    bool hasCloudDriveRegSubKeyTree = runKey.GetSubKeyNames().Any(subKey => String.Compare(subKey, OldSyncClientRegistrySubKeyTree, StringComparison.OrdinalIgnoreCase) == 0);
+                    bool hasCloudDriveRegSubKeyTree = parentKey.GetSubKeyNames().Any(subKey => String.Compare(subKey, OldSyncClientRegistrySubKeyTree, StringComparison.OrdinalIgnoreCase) == 0);
                     if (!hasCloudDriveRegSubKeyTree) { return false; }
 
                     _metricsService.SendSyncClientDeprecationBusinessMetric(Enums.SyncDeprecationMetric.SyncClientRegKeysFound);
@@ -74,8 +74,8 @@ namespace CloudDrive.Installer.Win.Commands
 
                     // Passing false means no exception is thrown if the tree has vanished since
                     // the check above.
-                    runKey.DeleteSubKeyTree(OldSyncClientRegistrySubKeyTree, false);
-                    runKey.Close();
+                    parentKey.DeleteSubKeyTree(OldSyncClientRegistrySubKeyTree, false);
+                    parentKey.Close();
 
                     _metricsService.SendSyncClientDeprecationBusinessMetric(Enums.SyncDeprecationMetric.SyncClientRegKeysRemoved);
                     return true;
@@ -97,13 +97,13 @@ namespace CloudDrive.Installer.Win.Commands
 
                 // Only the current user's hive is searched. A missing Uninstall key counts as
                 // nothing removed.
-                using (RegistryKey runKey = Registry.CurrentUser.OpenSubKey(UninstallRunKey, true))
+                using (RegistryKey uninstallKey = Registry.CurrentUser.OpenSubKey(UninstallKey, true))
                 {
-                    if (runKey == null) { return false; }
+                    if (uninstallKey == null) { return false; }
 
-                    foreach (string subKey in runKey.GetSubKeyNames())
+                    foreach (string subKey in uninstallKey.GetSubKeyNames())
                     {
-                        using (RegistryKey subKeyValues = runKey.OpenSubKey(subKey, false))
+                        using (RegistryKey subKeyValues = uninstallKey.OpenSubKey(subKey, false))
                         {
                             // Only the first matching entry is deleted, because the loop breaks on
                             // it.
@@ -124,14 +124,14 @@ namespace CloudDrive.Installer.Win.Commands
                     {
                         // DeleteSubKey throws if the entry has subkeys of its own. The catch below
                         // then reports the exception and returns false.
-                        runKey.DeleteSubKey(primarySubKey, false);
+                        uninstallKey.DeleteSubKey(primarySubKey, false);
                         _metricsService.SendSyncClientDeprecationBusinessMetric(Enums.SyncDeprecationMetric.SyncClientUninstRegKeysRemoved);
 
-                        runKey.Close();
+                        uninstallKey.Close();
                         return true;
                     }
 
-                    runKey.Close();
+                    uninstallKey.Close();
                     return false;
                 }
             }
