@@ -164,8 +164,7 @@ namespace CloudDrive.Installer.Win.Commands
         {
             try
             {
-                var specialFolder = Environment.SpecialFolder.Startup;
-                string startupFolderPath = Environment.GetFolderPath(specialFolder);
+                string startupFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup);
 
                 if (!Directory.Exists(startupFolderPath))
                 {
@@ -198,8 +197,7 @@ namespace CloudDrive.Installer.Win.Commands
             {
                 bool isElementOnStartMenuRemoved = false;
 
-                var specialFolder = Environment.SpecialFolder.Programs;
-                string startMenuFolderPath = Environment.GetFolderPath(specialFolder);
+                string startMenuFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
 
                 if (!Directory.Exists(startMenuFolderPath))
                 {

@@ -66,9 +66,8 @@ namespace CloudDrive.Installer.Win.Services
             string eventName,
             string eventTag)
         {
-            var now = System.DateTime.UtcNow;
             // One clock reading serves both the start and end fields, so the two are always equal.
-            var dateTime = now.ToString("yyyy-MM-dd.HH:mm:ss", CultureInfo.InvariantCulture);
+            var dateTime = System.DateTime.UtcNow.ToString("yyyy-MM-dd.HH:mm:ss", CultureInfo.InvariantCulture);
 
             // The key names are what the endpoint reads, including the differently cased
             // DeviceModel key. Renaming any of them changes what the server receives.

@@ -163,18 +163,14 @@ namespace CloudDrive.Installer.Win.Services
 
         private void SendHealthMetricAsync(StubInstallerMetric metric, string value = "1")
         {
-            var name = metric.ToString();
-
             // The enum member name becomes the attribute key.
-            SendHealthMetricAsync(new[] { new KeyValuePair<string, string>(name, value) });
+            SendHealthMetricAsync(new[] { new KeyValuePair<string, string>(metric.ToString(), value) });
         }
 
         //This is for PFS sync client deprecation metrics purpose only
         private void SendHealthMetricAsync(SyncDeprecationMetric metric, string value = "1")
         {
-            var name = metric.ToString();
-
-            SendHealthMetricAsync(new[] { new KeyValuePair<string, string>(name, value) });
+            SendHealthMetricAsync(new[] { new KeyValuePair<string, string>(metric.ToString(), value) });
         }
     }
 }
